@@ -85,7 +85,7 @@ namespace ROGLBFWUpdateTool
             // The list is cleared before the empty check, so a failed query leaves DevList empty.
             DevList.Clear(); //clear capability list for every request
 
-            string capStr = ctrl.QueryAllDeviceCap;
+            string capStr = ctrl.get_QueryAllDeviceCap();
             if (capStr.Length <= 0)
             {
                 Console.WriteLine("[Aura][ServiceHelper] Got  empty capability string");
@@ -117,7 +117,7 @@ namespace ROGLBFWUpdateTool
         /// </summary>
         public bool QueryStatus()
         {
-            string statusStr = ctrl.QueryAllDeviceStatus;
+            string statusStr = ctrl.get_QueryAllDeviceStatus();
             if (statusStr.Length <= 0)
             {
                 Console.WriteLine("[Aura][ServiceHelper] Got  empty status string");
