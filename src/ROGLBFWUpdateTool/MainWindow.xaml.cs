@@ -18,6 +18,61 @@ using System.Windows.Threading;
 namespace ROGLBFWUpdateTool
 {
     /// <summary>
+    /// Shows the firmware package's version and the device's, and flashes the package on Update
+    /// while the lighting service is frozen. Update.ini and Update.bin lie beside the exe.
+    /// </summary>
+    public partial class MainWindow : Window
+    {
+        private string exeDir = AppDomain.CurrentDomain.BaseDirectory;
+        private Logger logger = new Logger("ROGLBFWUpdateTool", false);
+        private Flash flash = new Flash();
+        private ServiceHelper service;
+        private DispatcherTimer timer = new DispatcherTimer { Interval = TimeSpan.FromMilliseconds(500) };
+
+        public MainWindow()
+        {
+            InitializeComponent();
+            service = new ServiceHelper();
+            string pkgVersion = new CommonFunctions().ReadVersionIni(Path.Combine(exeDir, "Update.ini"));
+            bool found = Flash.ODM_Q_GetBRIVERIADevice();
+            string devVersion = found ? Marshal.PtrToStringAnsi(Flash.ODM_Q_GetFWVersion()) : "no device";
+            logger.info("Package version " + pkgVersion + ", device version " + devVersion);
+            StatusText.Text = "Package version: " + pkgVersion + "\nDevice version: " + devVersion;
+            UpdateButton.IsEnabled = found;
+            timer.Tick += Timer_Tick;
+        }
+
+        private void UpdateButton_Click(object sender, RoutedEventArgs e)
+        {
+            int charge = flash.battery();
+            logger.info("Battery " + charge);
+            if (charge >= 0 && charge < 20)
+            {
+                StatusText.Text = "The battery is under 20%: plug in the charger and try again.";
+                return;
+            }
+            UpdateButton.IsEnabled = false;
+            service.FreezeService();
+            logger.info("Lighting service frozen, flashing " + Path.Combine(exeDir, "Update.bin"));
+            Flash.ODM_Q_MainUpdateTask(Path.Combine(exeDir, "Update.bin"));
+            timer.Start();
+        }
+
+        private void Timer_Tick(object sender, EventArgs e)
+        {
+            int progress = Flash.ODM_Q_FlashProgress(Flash.ODM_Q_FlashStatus());
+            logger.debug("Progress " + progress);
+            UpdateProgress.Value = progress;
+            if (progress < 100) return;
+            timer.Stop();
+            Flash.ODM_Q_FlashReset();
+            service.RescanDevice();
+            logger.info("Update done, device reset and lighting rescanned");
+            StatusText.Text = "Update done.";
+        }
+    }
+
+    /// <summary>
     /// Appends timestamped lines to one log file per instance. A failed write goes to the Windows
     /// event log instead of throwing.
     /// </summary>

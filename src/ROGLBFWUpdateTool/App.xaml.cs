@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace ROGLBFWUpdateTool
+{
+    public partial class App : Application
+    {
+    }
+}
