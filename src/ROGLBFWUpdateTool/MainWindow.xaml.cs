@@ -38,7 +38,6 @@ namespace ROGLBFWUpdateTool
             string devVersion = found ? Marshal.PtrToStringAnsi(Flash.ODM_Q_GetFWVersion()) : "no device";
             logger.info("Package version " + pkgVersion + ", device version " + devVersion);
             StatusText.Text = "Package version: " + pkgVersion + "\nDevice version: " + devVersion;
-            UpdateButton.IsEnabled = found;
             timer.Tick += Timer_Tick;
         }
 
