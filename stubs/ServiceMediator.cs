@@ -56,8 +56,11 @@ namespace AsRogAuraServiceLib
                         XElement m = msg.Descendants("mode").First();
                         mode = new XElement("mode", m.Attributes(), m.Elements().Where(e => e.Name != "led"));
                         foreach (XElement led in m.Elements("led"))
+                        {
+                            XElement device = Device((string)led.Attribute("key"));
                             foreach (string f in ColourFields)
-                                Device((string)led.Attribute("key"))?.SetAttributeValue(f, (string)led.Element(f));
+                                device?.SetAttributeValue(f, (string)led.Element(f));
+                        }
                         break;
                 }
             }
