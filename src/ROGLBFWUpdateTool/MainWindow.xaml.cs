@@ -52,8 +52,9 @@ namespace ROGLBFWUpdateTool
             }
             UpdateButton.IsEnabled = false;
             service.FreezeService();
-            logger.info("Lighting service frozen, flashing " + Path.Combine(exeDir, "Update.bin"));
-            Flash.ODM_Q_MainUpdateTask(Path.Combine(exeDir, "Update.bin"));
+            string firmware = Path.Combine(exeDir, "Update.bin");
+            logger.info("Lighting service frozen, flashing " + firmware);
+            Flash.ODM_Q_MainUpdateTask(firmware);
             timer.Start();
         }
 
