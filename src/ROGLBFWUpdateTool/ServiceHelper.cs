@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Xml.Linq;
 
@@ -165,14 +166,13 @@ namespace ROGLBFWUpdateTool
                 {
                     if (led.Attribute("key").Value == d.id)
                     {
-                        // These parses use the current culture, so under a decimal-comma culture
-                        // "0.5" is not read as one half. For hashue2, any nonzero integer counts
-                        // as true.
+                        // Fractions are read with the invariant culture the XML is written in.
+                        // For hashue2, any nonzero integer counts as true.
                         d.color = int.Parse(led.Element("color").Value);
-                        d.hue = float.Parse(led.Element("hue").Value);
-                        d.saturation = Convert.ToDouble(led.Element("saturation").Value);
-                        d.lightness = Convert.ToDouble(led.Element("lightness").Value);
-                        d.hue2 = Convert.ToDouble(led.Element("hue2").Value);
+                        d.hue = double.Parse(led.Element("hue").Value, CultureInfo.InvariantCulture);
+                        d.saturation = Convert.ToDouble(led.Element("saturation").Value, CultureInfo.InvariantCulture);
+                        d.lightness = Convert.ToDouble(led.Element("lightness").Value, CultureInfo.InvariantCulture);
+                        d.hue2 = Convert.ToDouble(led.Element("hue2").Value, CultureInfo.InvariantCulture);
                         d.speed = Convert.ToInt32(led.Element("speed").Value);
                         d.direction = Convert.ToInt32(led.Element("direction").Value);
                         d.hashue2 = Convert.ToBoolean(Convert.ToInt16(led.Element("hashue2").Value));

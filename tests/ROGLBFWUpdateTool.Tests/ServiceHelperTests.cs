@@ -1,6 +1,8 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using System.Xml.Linq;
 using AsRogAuraServiceLib;
 using Xunit;
@@ -40,6 +42,28 @@ namespace ROGLBFWUpdateTool.Tests
             Assert.Equal(2, mouse.speed);
             Assert.Equal(1, mouse.direction);
             Assert.True(mouse.hashue2);
+        }
+
+        [Fact]
+        public void QueryStatus_ReadsFractionsUnderADecimalCommaCulture()
+        {
+            var helper = new ServiceHelper();
+            helper.DevList[2].hue = 0.1;
+            helper.CreateProfile(0, (int)modelink.MODE_STATIC);
+            var culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                helper.QueryStatus();
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = culture;
+            }
+
+            Assert.Equal(0.1, helper.DevList[2].hue);
+            Assert.Equal(0.8, helper.DevList[2].saturation);
+            Assert.Equal(0.4, helper.DevList[2].lightness);
         }
 
         [Fact]
