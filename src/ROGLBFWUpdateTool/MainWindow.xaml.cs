@@ -107,22 +107,24 @@ namespace ROGLBFWUpdateTool
             {
                 // The file is reopened in append mode for every line, so no handle is held between
                 // calls.
-                FileStream fw = new FileStream(fullLogPath, FileMode.Append);
-                StreamWriter sw = new StreamWriter(fw);
-                sw.WriteLine(DateTime.Now.ToString("HH:mm:ss") + " " + msg);
-                sw.Flush();
-                sw.Close();
-                fw.Close();
+                using (FileStream fw = new FileStream(fullLogPath, FileMode.Append))
+                using (StreamWriter sw = new StreamWriter(fw))
+                {
+                    sw.WriteLine(DateTime.Now.ToString("HH:mm:ss") + " " + msg);
+                    sw.Flush();
+                }
             }
             catch (Exception e)
             {
                 // This handler sits outside the try, so an exception raised while writing the
                 // event entry reaches the caller of info or debug.
-                EventLog eventLog = new EventLog
+                using (EventLog eventLog = new EventLog
                 {
                     Source = appName
-                };
-                eventLog.WriteEntry("Exception: " + e.Message);
+                })
+                {
+                    eventLog.WriteEntry("Exception: " + e.Message);
+                }
             }
         }
         public void info(string msg)
