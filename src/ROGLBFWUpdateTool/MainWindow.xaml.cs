@@ -217,8 +217,9 @@ namespace ROGLBFWUpdateTool
         {
             int percent = -1;
             int currentCount;
-            ManagementObjectSearcher searcher = new ManagementObjectSearcher("Select * FROM Win32_Battery");
-            foreach (var share in searcher.Get())
+            using (ManagementObjectSearcher searcher = new ManagementObjectSearcher("Select * FROM Win32_Battery"))
+            using (ManagementObjectCollection results = searcher.Get())
+            foreach (var share in results)
             {
                 foreach (var attribute in ((ManagementObject)share).Properties)
                 {
