@@ -125,8 +125,6 @@ int GetPrivateProfileStringW(const wchar *wsec, const wchar *wkey, const wchar *
     if (text && lookup(text, sec, key, &val, &end)) {
         while (end > val && (end[-1] == ' ' || end[-1] == '\t')) end--;
         *end = 0;
-    } else {
-        val = def;
     }
     int n = utf16(val, buf, size);
     free(sec); free(key); free(def); free(path); free(text);
