@@ -221,9 +221,9 @@ namespace ROGLBFWUpdateTool
             using (ManagementObjectCollection results = searcher.Get())
             foreach (var share in results)
             {
-                foreach (var attribute in ((ManagementObject)share).Properties)
+                foreach (var attribute in share.Properties)
                 {
-                    if (string.Format("{0}", attribute.Name) == "EstimatedChargeRemaining")
+                    if (attribute.Name == "EstimatedChargeRemaining")
                     {
                         Console.WriteLine("estimate power");
                         try
