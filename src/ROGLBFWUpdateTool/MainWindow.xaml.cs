@@ -216,12 +216,12 @@ namespace ROGLBFWUpdateTool
         public int battery()
         {
             int percent = -1;
-            int currentCount;
+            int charge;
             using (ManagementObjectSearcher searcher = new ManagementObjectSearcher("Select * FROM Win32_Battery"))
             using (ManagementObjectCollection results = searcher.Get())
-            foreach (var share in results)
+            foreach (var instance in results)
             {
-                foreach (var attribute in share.Properties)
+                foreach (var attribute in instance.Properties)
                 {
                     if (attribute.Name == "EstimatedChargeRemaining")
                     {
@@ -230,9 +230,9 @@ namespace ROGLBFWUpdateTool
                         {
                             // A null Value makes ToString throw, which gives 0. Non-numeric text
                             // leaves percent at its previous value.
-                            if (int.TryParse(attribute.Value.ToString(), out currentCount))
+                            if (int.TryParse(attribute.Value.ToString(), out charge))
                             {
-                                percent = currentCount;
+                                percent = charge;
                             }
                         }
                         catch
