@@ -203,7 +203,6 @@ namespace ROGLBFWUpdateTool
                 SyncListChanged = false;
             }
 
-            XDocument xdoc = new XDocument();
             XElement Building = new XElement("root",
                 new XElement("header", header),
                 new XElement("version", version),
@@ -308,7 +307,6 @@ namespace ROGLBFWUpdateTool
             string header = "BRIVERIA_AURA";
             int funcid = (Int32)modelink.FUNC_SYNC_CTRL;
 
-            XDocument xdoc = new XDocument();
             XElement Building = new XElement("root",
                 new XElement("header", header),
                 new XElement("version", version),
