@@ -138,8 +138,8 @@ int GetPrivateProfileSectionNamesA(char *buf, int size, const char *path)
     for (char *p = text; p && *p; p += strcspn(p, "\r\n"), p += strspn(p, "\r\n")) {
         char *s = p + strspn(p, " \t"), *eol = p + strcspn(p, "\r\n");
         char *close = *s == '[' ? memchr(s, ']', eol - s) : NULL;
-        int len = close ? close - s - 1 : 0;
         if (!close) continue;
+        int len = close - s - 1;
         if (n + len + 2 > size) break;
         memcpy(buf + n, s + 1, len);
         buf[n + len] = 0;
